@@ -90,15 +90,11 @@ namespace Easy.Announcement.EasyAnnIsotopeWebPart
         }
         private string c_ListName = c_ListNameDefault;
 
-        /// <summary>
-        /// The DefaultValue here is the list-name default, not c_ViewNameDefault, so the declared
-        /// default and the field's starting value differ.
-        /// </summary>
         [Category("Easy Settings"),
         WebDisplayName("View of the list that you want to display."),
         Personalizable(PersonalizationScope.Shared),
         Browsable(false),
-        DefaultValue(c_ListNameDefault)]
+        DefaultValue(c_ViewNameDefault)]
         public string ViewName
         {
             get { return c_ViewName; }
