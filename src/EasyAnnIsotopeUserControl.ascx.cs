@@ -167,9 +167,8 @@ namespace Easy.Announcement
                 foreach (string item in SortByChoices)
                 {
                     var fieldString = item.ToLower();
-                    // Dictionary.Add throws when two saved names differ only by case, such as
-                    // "Title;title;".
-                    sortConfig.Add(fieldString, "." + fieldString);
+                    // Two saved names that differ only by case, such as "Title;title;", give one entry.
+                    sortConfig[fieldString] = "." + fieldString;
                 }
             }
 

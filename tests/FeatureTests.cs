@@ -27,8 +27,9 @@ namespace Easy.Announcement.Tests
             Assert.Equal(7, items.Count);
             Assert.All(items, item => Assert.Contains((string)item["EasyCategory"], choices.Cast<string>()));
 
-            var receiver = new SampleFeatureEventReceiver();
-            Assert.Throws<ArgumentException>(() => receiver.FeatureActivated(new SPFeatureReceiverProperties { Feature = new SPFeature { Parent = web } }));
+            // Reactivation keeps the list as it is.
+            new SampleFeatureEventReceiver().FeatureActivated(new SPFeatureReceiverProperties { Feature = new SPFeature { Parent = web } });
+            Assert.Equal(7, list.GetItems(new SPQuery()).Cast<SPListItem>().Count());
         }
 
         [Fact]

@@ -44,8 +44,15 @@ namespace Easy.Announcement.Tests
         {
             using (var site = new Site(8192))
             {
+                // With no list to show yet, the editor opens on "(None)" and Apply saves that.
+                var editor = site.Get("?edit=1");
+                Assert.Contains("<option selected=\"selected\" value=\"(None)\">", editor);
+                site.Post("?edit=1", editor, Editor + "ListDDL", "(None)", "Apply", "Apply");
+
+                // After activation, the fields picked once the list is chosen are the ones saved.
                 site.Post("", site.Get(""), "Activate", "Activate feature");
-                site.Post("?edit=1", site.Get("?edit=1"),
+                editor = site.Post("?edit=1", site.Get("?edit=1"), Editor + "ListDDL", "Easy Announcement", "__EVENTTARGET", Editor + "ListDDL");
+                site.Post("?edit=1", editor,
                     Editor + "ListDDL", "Easy Announcement", Editor + "ViewDDL", "All Items", Editor + "FilterDDL", "EasyCategory",
                     Editor + "SortByLB", "Title", Editor + "SortByLB", "PublishDate", "Apply", "Apply");
 
@@ -54,7 +61,7 @@ namespace Easy.Announcement.Tests
                 Assert.Contains("class=\"easy-tile workspace_safety\"", page);
                 Assert.Contains("getSortData: {\"title\":\".title\",\"publishdate\":\".publishdate\"}", page);
 
-                var editor = site.Get("?edit=1");
+                editor = site.Get("?edit=1");
                 Assert.Contains("<option selected=\"selected\" value=\"EasyCategory\">", editor);
 
                 // Picking another list posts back and rebinds the views and fields to that list.

@@ -48,25 +48,29 @@ namespace Easy.Announcement.EasyAnnIsotopeWebPart
             e_appendBody(panel, listDDL);
 
             // The saved values are pushed into the controls only on the first load; on postbacks
-            // the selection comes back from view state and must not be overwritten.
+            // the list posted back is selected again, as view state is loaded only after OnInit.
             if (!Initialised)
             {
-                // Setting SelectedValue to a name that is not among the items throws, for example
-                // when the saved list was renamed or is now hidden.
+                // A saved name that is not among the items, for example of a list that was renamed
+                // or is now hidden, leaves "(None)" selected and no dependent controls.
                 listDDL.SelectedValue = WebPart.ListName;
+            }
+            else
+            {
+                listDDL.SelectedValue = Page.Request.Form[UniqueID + IdSeparator + listDDL.ID];
             }
 
             if (listDDL.SelectedValue != e_emptyChoice)
             {
                 e_appendDottedLine(panel);
-                // This builds the dependent controls from the saved list name, not the posted
-                // selection; ListDDL_SelectedIndexChanged rebinds them when the selection changes.
-                e_renderControlBaseOnListName(panel, WebPart.ListName, false);
+                // This builds the dependent controls for the selected list, so that the values
+                // posted back for them find their items.
+                e_renderControlBaseOnListName(panel, listDDL.SelectedValue, false);
             }
 
             // -------------- END OF LIST SETTINGS-------------- //
 
-            if (!Initialised)
+            if (!Initialised && viewDDL != null)
             {
                 if (!string.IsNullOrEmpty(WebPart.ViewName))
                     viewDDL.SelectedValue = WebPart.ViewName;
@@ -92,8 +96,6 @@ namespace Easy.Announcement.EasyAnnIsotopeWebPart
                         }
                     }
                 }
-                // This flag is kept in view state so the block above runs only once per editing
-                // session.
                 Initialised = true;
             }
 
@@ -111,6 +113,9 @@ namespace Easy.Announcement.EasyAnnIsotopeWebPart
             // ---------------------- APPLY LIST SETTINGS ---------------------- //
 
             this.WebPart.ListName = listDDL.SelectedValue;
+            // With no list picked there are no dependent controls, and their settings stay as saved.
+            if (viewDDL == null)
+                return true;
             // Empty or "(None)" selections are saved as they come; only the filter maps "(None)"
             // to an empty string.
             this.WebPart.ViewName = viewDDL.SelectedValue;
@@ -333,10 +338,9 @@ namespace Easy.Announcement.EasyAnnIsotopeWebPart
         {
             get
             {
-                if (this.ViewState["e_initialised"] == null)
-                    return false;
-
-                return bool.Parse(this.ViewState["e_initialised"].ToString());
+                // View state is loaded only after OnInit, where this is read; once the editor has
+                // been shown, its list choice is posted back with the form.
+                return Page.Request.Form[UniqueID + IdSeparator + listDDL.ID] != null;
             }
             set
             {

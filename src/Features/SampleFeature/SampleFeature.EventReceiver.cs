@@ -15,8 +15,8 @@ namespace Easy.Announcement.Features.SampleFeature
     public class SampleFeatureEventReceiver : SPFeatureReceiver
     {
         /// <summary>
-        /// Runs once each time the feature is activated on a site; a second activation on the same
-        /// site would try to create the same list again, so reactivation is not idempotent.
+        /// Runs each time the feature is activated on a site; a reactivation finds the list from the
+        /// first one and keeps it as it is.
         /// </summary>
         public override void FeatureActivated(SPFeatureReceiverProperties properties)
         {
@@ -28,8 +28,10 @@ namespace Easy.Announcement.Features.SampleFeature
             // definition breaks activation here.
             SPListTemplate template = web.ListTemplates["Easy Announcement"];
 
-            // Lists.Add throws if a list with this title already exists on the site, which stops
-            // activation before any sample item is written.
+            // Lists.Add throws if a list with this title already exists on the site, so a
+            // reactivation keeps the list that the first one created, samples included.
+            if (web.Lists.TryGetList("Easy Announcement") != null)
+                return;
             Guid SPBrochureGuid = web.Lists.Add("Easy Announcement", "Sample easy announcement list", template);
 
             // The list is re-fetched by the returned ID because Lists.Add only hands back the
