@@ -63,9 +63,9 @@ namespace Easy.Announcement
                             }
                         }
 
-                        if (!string.IsNullOrEmpty(SortByJSONField))
+                        if (!string.IsNullOrEmpty(SortByFields))
                         {
-                            SortByChoices = SortByJSONField.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                            SortByChoices = SortByFields.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                         }
                         else
                         {
@@ -145,7 +145,7 @@ namespace Easy.Announcement
 
         protected string[] FilterByChoices { get; set; }
 
-        protected string SortByJSONField
+        protected string SortByFields
         {
             get
             {
