@@ -122,8 +122,7 @@ namespace Easy.Announcement.EasyAnnIsotopeWebPart
             this.WebPart.TitleField = titleFieldDDL.SelectedValue;
             this.WebPart.PublishDateField = publishDateFieldDDL.SelectedValue;
             this.WebPart.SummaryField = summaryFieldDDL.SelectedValue;
-            string filterBy = filterDDL.SelectedValue == e_emptyChoice ? string.Empty : filterDDL.SelectedValue;
-            this.WebPart.FilterByField = filterBy;
+            this.WebPart.FilterByField = filterDDL.SelectedValue == e_emptyChoice ? string.Empty : filterDDL.SelectedValue;
 
             // ---------------------- END OF APPLY LIST SETTINGS ---------------------- //
 

@@ -73,8 +73,7 @@ namespace Easy.Announcement.EasyAnnIsotopeWebPart
             editors.Add(cpTool);
 
             // now convert the arraylist
-            EditorPartCollection editorParts = new EditorPartCollection(editors);
-            return editorParts;
+            return new EditorPartCollection(editors);
         }
 
         // === FIELDS =================== //
