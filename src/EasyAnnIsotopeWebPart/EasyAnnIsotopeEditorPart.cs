@@ -57,7 +57,7 @@ namespace Easy.Announcement.EasyAnnIsotopeWebPart
             }
             else
             {
-                listDDL.SelectedValue = Page.Request.Form[UniqueID + IdSeparator + listDDL.ID];
+                listDDL.SelectedValue = PostedListName;
             }
 
             if (listDDL.SelectedValue != e_emptyChoice)
@@ -96,7 +96,6 @@ namespace Easy.Announcement.EasyAnnIsotopeWebPart
                         }
                     }
                 }
-                Initialised = true;
             }
 
 
@@ -339,15 +338,16 @@ namespace Easy.Announcement.EasyAnnIsotopeWebPart
             {
                 // View state is loaded only after OnInit, where this is read; once the editor has
                 // been shown, its list choice is posted back with the form.
-                return Page.Request.Form[UniqueID + IdSeparator + listDDL.ID] != null;
+                return PostedListName != null;
             }
-            set
-            {
-                if (value == true)
-                    this.ViewState["e_initialised"] = true;
-                else
-                    this.ViewState["e_initialised"] = null;
-            }
+        }
+
+        /// <summary>
+        /// The list name that the editor's own drop-down posted back, or null before it was shown.
+        /// </summary>
+        private string PostedListName
+        {
+            get { return Page.Request.Form[UniqueID + IdSeparator + listDDL.ID]; }
         }
 
         protected EasyAnnIsotopeWebPart WebPart
